@@ -171,15 +171,14 @@ namespace Lorlevo.SPS2007.WebParts
                 {
                     string val = type.Name;
                     // Long names are cut to 27 characters plus "...". For example, a 35-character
-                    // name becomes 30 characters. Two names that share the same first 27
-                    // characters become the same SortedList key, and Add throws on a duplicate
-                    // key.
+                    // name becomes 30 characters.
                     if (val.Length > 29)
                         val = val.Substring(0, 27) + "...";
-                    // The key is the display text, so the dropdown is sorted alphabetically. The
+                    // The key is the full name, so the dropdown is sorted alphabetically and two
+                    // names that share the same first 27 characters stay two items. The item's
                     // value is the content type id, which is what the web part stores in
                     // ContentTypeId.
-                    sl.Add(val, type.Id.ToString());
+                    sl.Add(type.Name, new ListItem(val, type.Id.ToString()));
                 }
             }
 
@@ -189,8 +188,7 @@ namespace Lorlevo.SPS2007.WebParts
             cbContentTypes.Items.Add(firstItem);
             for (int i = 0; i < sl.Count; i++)
             {
-                string val = sl.GetKey(i).ToString();
-                ListItem itm = new ListItem(val, sl[val].ToString());
+                ListItem itm = (ListItem)sl.GetByIndex(i);
                 cbContentTypes.Items.Add(itm);
             }
 
@@ -204,15 +202,16 @@ namespace Lorlevo.SPS2007.WebParts
                         val = val.Substring(0, 27) + "...";
                     // The stored value is the full template name, not the shortened display text.
                     // This keeps ListTypeName matching the template even when the label was cut.
-                    sl.Add(val, list.Name);
+                    // The key is the full name too: templates of the same name are one item, as
+                    // ListTypeName can only name one of them.
+                    sl[list.Name] = new ListItem(val, list.Name);
                 }
 
             // There is no blank entry here, unlike the other two dropdowns. One of the list
             // templates is always selected when the panel is applied.
             for (int i = 0; i < sl.Count; i++)
             {
-                string val = sl.GetKey(i).ToString();
-                ListItem itm = new ListItem(val, sl[val].ToString());
+                ListItem itm = (ListItem)sl.GetByIndex(i);
                 cbListTypes.Items.Add(itm);
             }
         }
@@ -273,9 +272,10 @@ namespace Lorlevo.SPS2007.WebParts
             tc = new TableCell();
             tc.ColumnSpan = 2;
             tr.Cells.Add(tc);
-            // SelectedValue must name an existing item. A saved list that is now hidden or removed
-            // makes this assignment throw.
-            cbListNames.SelectedValue = (ParentToolPane.SelectedWebPart as SolraRio).ListName;
+            // SelectedValue must name an existing item, so a saved list that is now hidden or
+            // removed is not selected.
+            if (cbListNames.Items.FindByValue(wp.ListName) != null)
+                cbListNames.SelectedValue = (ParentToolPane.SelectedWebPart as SolraRio).ListName;
             tc.Controls.Add(cbListNames);
 
             //Section
@@ -430,8 +430,10 @@ namespace Lorlevo.SPS2007.WebParts
             tc.ColumnSpan = 2;
             tr.Cells.Add(tc);
             tc.CssClass = "UserSectionBody";
-            // The saved template name has to match one of the values added in Init.
-            cbListTypes.SelectedValue = wp.ListTypeName;
+            // The saved template name is selected only when it matches one of the values added in
+            // Init.
+            if (cbListTypes.Items.FindByValue(wp.ListTypeName) != null)
+                cbListTypes.SelectedValue = wp.ListTypeName;
             tc.Controls.Add(cbListTypes);
 
             //Content type
@@ -449,8 +451,10 @@ namespace Lorlevo.SPS2007.WebParts
             tc.ColumnSpan = 2;
             tr.Cells.Add(tc);
             tc.CssClass = "UserSectionBody";
-            // An empty ContentTypeId selects the "All Content Types" item.
-            cbContentTypes.SelectedValue = wp.ContentTypeId;
+            // An empty ContentTypeId selects the "All Content Types" item; a content type that is
+            // now hidden or removed is not selected.
+            if (cbContentTypes.Items.FindByValue(wp.ContentTypeId) != null)
+                cbContentTypes.SelectedValue = wp.ContentTypeId;
             tc.Controls.Add(cbContentTypes);
 
             //Sort By

@@ -403,7 +403,7 @@ namespace Lorlevo.SPS2007.WebParts
             if (mShowInTickerField != "")
             {
                 arFilter.Add("<Eq><FieldRef Name='" + innerShowInTickerField + "' ID='" + idShowInTickerField +
-                             "' /><Value Type='bool'>1</Value></Eq>");
+                             "' /><Value Type='Boolean'>1</Value></Eq>");
             }
             // BeginsWith also matches content types derived from the given ID.
             if (mContentTypeID != "")
@@ -415,22 +415,15 @@ namespace Lorlevo.SPS2007.WebParts
                 return arFilter[0];
             else
             {
-                // Filters are wrapped in And elements. With three filters A, B and C the result is
-                // <And><And>AB</And>C</And>.
-                int nAndCount = 0;
+                // Filters are wrapped in And elements of two each. With three filters A, B and C
+                // the result is <And><And>AB</And>C</And>, and a fourth filter D wraps that again.
                 string sAndStr = "";
                 for (int i = 0; i < arFilter.Count; i++)
                 {
-                    if (nAndCount == 0) sAndStr = "<And>" + sAndStr;
+                    if (i < arFilter.Count - 1) sAndStr = "<And>" + sAndStr;
                     sAndStr += arFilter[i];
-                    nAndCount++;
-                    if (nAndCount == 2)
-                    {
-                        nAndCount = 0;
-                        sAndStr += "</And>";
-                    }
+                    if (i > 0) sAndStr += "</And>";
                 }
-                if (nAndCount == 1) sAndStr += "</And>";
                 return sAndStr;
             }
         }
@@ -505,7 +498,9 @@ namespace Lorlevo.SPS2007.WebParts
 
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                SPWeb web = SPContext.Current.Web;
+                // The context's objects keep the user's rights, so the web is opened again here.
+                SPSite site = new SPSite(SPContext.Current.Site.ID);
+                SPWeb web = site.OpenWeb(SPContext.Current.Web.ID);
                 if (mListName != "")
                 {
                     try
@@ -527,13 +522,13 @@ namespace Lorlevo.SPS2007.WebParts
                     while (webTemp != null)
                         if (webTemp.Fields.ContainsField(sName))
                         {
-                            sInnerName = webTemp.Fields[sName].InternalName;
-                            sID = webTemp.Fields[sName].Id.ToString();
+                            sInnerName = webTemp.Fields.GetField(sName).InternalName;
+                            sID = webTemp.Fields.GetField(sName).Id.ToString();
                             break;
                         }
                         else webTemp = webTemp.ParentWeb;
                 }
-                
+                site.Dispose();
             });
             fieldID = sID;
             return sInnerName;
@@ -631,7 +626,17 @@ namespace Lorlevo.SPS2007.WebParts
                 return;
             }
             // ListTypeName must name a template in this web's ListTemplates.
-            mContent.ServerTemplate = Convert.ToInt32(web.ListTemplates[ListTypeName].Type).ToString();
+            try
+            {
+                mContent.ServerTemplate = Convert.ToInt32(web.ListTemplates[ListTypeName].Type).ToString();
+            }
+            catch
+            {
+                errLabel.Visible = true;
+                errLabel.Text = "List type is not found. Check Property 'List Type'.";
+                bError = true;
+                return;
+            }
             SPContext context = SPContext.Current;
 
             // For the main ticker, WebUrl and ListName are left unset, so the query uses its own
@@ -716,7 +721,7 @@ namespace Lorlevo.SPS2007.WebParts
                 }
             }
             
-            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "ListTickerScript",
+            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "ListTickerScript" + this.UniqueID,
                                                          js);
         }
         #endregion

@@ -30,6 +30,9 @@ namespace Lorlevo.SPS2007.WebParts
             // end, so callers get an empty table if the delegate fails before that assignment.
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
+                // The given site keeps the user's rights, so the site collection is opened again
+                // here.
+                SPSite site = new SPSite(siteCollection.ID);
                 DataTable dtResult = new DataTable();
                 for (var i = 0; i < columns.Length; i++)
                 {
@@ -46,7 +49,7 @@ namespace Lorlevo.SPS2007.WebParts
                         // Each source row must carry WebId, ListId and ID. A bad GUID, a bad
                         // integer or a failed lookup throws here, and the catch below drops that
                         // row without a message.
-                        SPWeb webnew = SPContext.Current.Site.OpenWeb(new Guid(row["WebId"].ToString()));
+                        SPWeb webnew = site.OpenWeb(new Guid(row["WebId"].ToString()));
                         SPList list = webnew.Lists[new Guid(row["ListId"].ToString())];
                         SPListItem item = list.GetItemById(Int32.Parse(row["ID"].ToString()));
                         for (int j = 0; j < columns.Length; j++)
@@ -92,16 +95,19 @@ namespace Lorlevo.SPS2007.WebParts
                                     case "guid":
                                         newRow[columns[j]] = item["GUID"].ToString();
                                         break;
+                                    // An item without the field leaves the cell empty.
                                     case "descriptionevent":
-                                        newRow[columns[j]] = item["DescriptionEvent"].ToString();
+                                        if (item.Fields.ContainsField("DescriptionEvent"))
+                                            newRow[columns[j]] = item["DescriptionEvent"].ToString();
                                         break;
                                     case "newsdate":
-                                        newRow[columns[j]] = item["NewsDate"].ToString();
+                                        if (item.Fields.ContainsField("NewsDate"))
+                                            newRow[columns[j]] = item["NewsDate"].ToString();
                                         break;
                                     case "picturelink":
                                         // The default image is written only when the item has no
-                                        // picture value; otherwise the cell stays empty.
-                                        if (item["PictureLink"] == null)
+                                        // picture field or value; otherwise the cell stays empty.
+                                        if (!item.Fields.ContainsField("PictureLink") || item["PictureLink"] == null)
                                         {
                                             newRow[columns[j]] = "/_layouts/images/GLOBGRAD.GIF";
                                         }
@@ -116,6 +122,7 @@ namespace Lorlevo.SPS2007.WebParts
                     {
                     }
                 }
+                site.Dispose();
                 resultTable = dtResult;
             });
             return resultTable;

@@ -27,6 +27,12 @@ namespace Lorlevo.SPS2007.WebParts.Tests
             Assert.Contains("new pausescroller(pauseContent, eval('ticker_div'), 3000);", page);
             // Simple mode with no list of that name: no All Items link.
             Assert.DoesNotContain("All Items", page);
+
+            // A second ticker on the page gets its own script.
+            const string Ticker = "<lv:SolraRio ID=\"ticker\" runat=\"server\" />";
+            page = HostedPage.Start(aspx => aspx.Replace(Ticker, Ticker + Ticker.Replace("ticker", "news"))).Request("");
+            Assert.Contains("new pausescroller(pauseContent, eval('ticker_div'), 3000);", page);
+            Assert.Contains("new pausescroller(pauseContent, eval('news_div'), 3000);", page);
         }
 
         [Fact]
@@ -53,7 +59,9 @@ namespace Lorlevo.SPS2007.WebParts.Tests
             Assert.DoesNotContain("Workflow History", pane);
             Assert.Equal("0x0102", Selected(pane, "Select content type"));
             Assert.Contains("<option value=\"\">All Content Types</option>", pane);
-            Assert.Contains(">Company Announcement With P...</option>", pane);
+            // Names cut to the same text are still two content types.
+            Assert.Contains("<option value=\"0x010400A1B2C3D4E5F60718293A4B5C6D7E8F90\">Company Announcement With P...</option>", pane);
+            Assert.Contains("<option value=\"0x010400B2C3D4E5F60718293A4B5C6D7E8F90A1\">Company Announcement With P...</option>", pane);
             Assert.DoesNotContain("System Page", pane);
         }
 

@@ -11,17 +11,20 @@ namespace Lorlevo.SPS2007.WebParts.Tests
 {
     /// <summary>
     /// The host page (stubs/host) served in-process by System.Web, in a web application laid out
-    /// as stubs/host/run lays it out. Each one is a new application, with its own stored settings.
+    /// as stubs/host/run lays it out, its page changed by editPage where one is given. Each one is a
+    /// new application, with its own stored settings.
     /// </summary>
     public class HostedPage : MarshalByRefObject
     {
-        public static HostedPage Start()
+        public static HostedPage Start(Func<string, string> editPage = null)
         {
             string here = AppDomain.CurrentDomain.BaseDirectory;
             string app = Path.Combine(Path.GetTempPath(), "solrario-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(app, "bin"));
             foreach (string file in new[] { "Default.aspx", "web.config", "site.xml" })
                 File.Copy(Path.Combine(here, file), Path.Combine(app, file));
+            if (editPage != null)
+                File.WriteAllText(Path.Combine(app, "Default.aspx"), editPage(File.ReadAllText(Path.Combine(app, "Default.aspx"))));
             foreach (string file in new[] { "SolraRio.dll", "Microsoft.SharePoint.dll", "SolraRio.Tests.dll" })
                 File.Copy(Path.Combine(here, file), Path.Combine(app, "bin", file));
             return (HostedPage)ApplicationHost.CreateApplicationHost(typeof(HostedPage), "/", app);

@@ -25,7 +25,7 @@ namespace Lorlevo.SPS2007.WebParts.Tests
             source.Rows.Add(Root, Announcements, "99");
             source.Rows.Add(Root, Events, "2");
 
-            DataTable result = Util.GetData(site, source, new[] { "Title", "Body", "Start Time", "", "ID", "linkurl", "listid" });
+            DataTable result = Util.GetData(site, source, new[] { "Title", "Body", "Start Time", "", "ID", "linkurl", "listid", "picturelink", "newsdate" });
 
             Assert.Equal(2, result.Rows.Count);
             DataRow announcement = result.Rows[0], evt = result.Rows[1];
@@ -34,6 +34,9 @@ namespace Lorlevo.SPS2007.WebParts.Tests
             Assert.Equal("1", announcement["ID"]);
             Assert.Equal("http://localhost:8080/Lists/Announcements/1_.000", announcement["linkurl"]);
             Assert.Equal(Announcements, announcement["listid"]);
+            // Fall-back names for fields that the item doesn't have.
+            Assert.Equal("/_layouts/images/GLOBGRAD.GIF", announcement["picturelink"]);
+            Assert.Equal(DBNull.Value, announcement["newsdate"]);
             Assert.Equal("Winter party", evt["Title"]);
             Assert.Equal("2026-12-18T18:00:00", evt["Start Time"]);
             Assert.Equal(DBNull.Value, evt["Body"]);

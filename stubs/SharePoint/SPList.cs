@@ -44,7 +44,8 @@ namespace Microsoft.SharePoint
         /// <summary>The field with this display name.</summary>
         public SPField this[string displayName] { get { return Find(f => f.Title == displayName, displayName); } }
 
-        internal SPField GetField(string name)
+        /// <summary>The field with this display or internal name.</summary>
+        public SPField GetField(string name)
         {
             return Find(f => f.Title == name || f.InternalName == name, name);
         }

@@ -22,17 +22,34 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>A site collection, read from a site file.</summary>
-    public class SPSite
+    public class SPSite : IDisposable
     {
+        readonly string siteFile;
+
         public SPSite(string siteFile)
         {
+            this.siteFile = siteFile;
             XElement site = XDocument.Load(siteFile).Root;
+            ID = (Guid?)site.Attribute("id") ?? Guid.Empty;
             Url = ((string)site.Attribute("url")).TrimEnd('/');
             RootWeb = new SPWeb(this, null, site.Element("web"));
         }
 
+        /// <summary>Opens the site collection with this ID anew: here, the current request's.</summary>
+        public SPSite(Guid id)
+            : this(SPContext.Current.Site.siteFile)
+        {
+            if (ID != id)
+                throw new ArgumentException("No site collection with id " + id);
+        }
+
+        public Guid ID { get; private set; }
         internal string Url { get; private set; }
         public SPWeb RootWeb { get; private set; }
+
+        public void Dispose()
+        {
+        }
 
         public SPWeb OpenWeb(Guid id)
         {
