@@ -597,8 +597,8 @@ namespace Lorlevo.SPS2007.WebParts
             wp.ShowInTickerField = tbShowInTicker.Text;
             wp.FilterByAudience = cbFilterByAudience.Checked;
             wp.GroupBy = tbGroupByField.Text;
-            // Text that is not a whole number, or is out of Int32 range, leaves DescrCount at its
-            // previous value. Empty text converts to 0.
+            // Text that is empty, not a whole number, or out of Int32 range leaves DescrCount at
+            // its previous value.
             try
             {
                 wp.DescrCount = Convert.ToInt32(tbDescrCount.Text);
