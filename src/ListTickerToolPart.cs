@@ -275,7 +275,7 @@ namespace Lorlevo.SPS2007.WebParts
             // SelectedValue must name an existing item, so a saved list that is now hidden or
             // removed is not selected.
             if (cbListNames.Items.FindByValue(wp.ListName) != null)
-                cbListNames.SelectedValue = (ParentToolPane.SelectedWebPart as SolraRio).ListName;
+                cbListNames.SelectedValue = wp.ListName;
             tc.Controls.Add(cbListNames);
 
             //Section
