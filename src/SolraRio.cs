@@ -791,10 +791,10 @@ namespace Lorlevo.SPS2007.WebParts
         /// </summary>
         string CutDescription(string orgStr)
         {
-            int lENCTH = mDescrCount;
-            if (orgStr.Length > lENCTH)
+            int length = mDescrCount;
+            if (orgStr.Length > length)
             {
-                string cutStr = orgStr.Substring(0, lENCTH);     //taking the first lenth characters
+                string cutStr = orgStr.Substring(0, length);     //taking the first length characters
                 int index = cutStr.LastIndexOf(" ");             //find last blank
                 if (index > -1)
                 {
@@ -803,7 +803,7 @@ namespace Lorlevo.SPS2007.WebParts
                 else
                 {
                     //cut the last 3 characters to add "..."
-                    cutStr = cutStr.Substring(0, lENCTH - 3);
+                    cutStr = cutStr.Substring(0, length - 3);
                 }
                 cutStr = cutStr + "...";
 
