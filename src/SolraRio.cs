@@ -555,7 +555,7 @@ namespace Lorlevo.SPS2007.WebParts
             mContent.UseCopyUtil = false;
             mContent.ShowUntargetedItems = false;
             
-            ((DataFormWebPart)mContent).ShowWithSampleData = false;
+            mContent.ShowWithSampleData = false;
             // The query part stays hidden because the items are shown only through the ticker
             // script.
             mContent.Visible = false;
@@ -584,7 +584,7 @@ namespace Lorlevo.SPS2007.WebParts
                 {
                     SPList list = web.Lists[ListName];
                     mContent.ServerTemplate = Convert.ToInt32(list.BaseTemplate).ToString();
-                    ((DataFormWebPart)mContent).ListName = ListName;
+                    mContent.ListName = ListName;
                     mContent.WebUrl = web.ServerRelativeUrl;
                 }
                 catch
@@ -645,7 +645,7 @@ namespace Lorlevo.SPS2007.WebParts
             {
                 mContent.WebUrl = SPContext.Current.Web.ServerRelativeUrl;
                 if (mListName != "")
-                    ((DataFormWebPart)mContent).ListName = mListName;
+                    mContent.ListName = mListName;
             }
             string sQuery = GetQuery();
             if (sQuery != "") mContent.QueryOverride = "<Where>" + sQuery + "</Where>";
