@@ -371,10 +371,8 @@ namespace Lorlevo.SPS2007.WebParts
             // The ticker settings tool part comes first and the standard web part tool part
             // second.
             ToolPart[] toolparts = new ToolPart[2];
-            WebPartToolPart wptp = new WebPartToolPart();
-            ListTickerToolPart ltp = new ListTickerToolPart();
-            toolparts[0] = ltp;
-            toolparts[1] = wptp;
+            toolparts[0] = new ListTickerToolPart();
+            toolparts[1] = new WebPartToolPart();
 
             return toolparts;
         }
@@ -637,8 +635,6 @@ namespace Lorlevo.SPS2007.WebParts
                 bError = true;
                 return;
             }
-            SPContext context = SPContext.Current;
-
             // For the main ticker, WebUrl and ListName are left unset, so the query uses its own
             // default scope.
             if (!IsMainNews)

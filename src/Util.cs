@@ -24,8 +24,6 @@ namespace Lorlevo.SPS2007.WebParts
         public static DataTable GetData(SPSite siteCollection, DataTable dtSource, string[] columns)
         {
             DataTable resultTable = new DataTable();
-            SPWeb web = SPContext.Current.Web;
-            SPUser user = web.CurrentUser;
             // The table is built inside the elevated delegate and assigned to resultTable at the
             // end, so callers get an empty table if the delegate fails before that assignment.
             SPSecurity.RunWithElevatedPrivileges(delegate()

@@ -92,11 +92,6 @@ namespace Microsoft.SharePoint
         public SPContentTypeCollection ContentTypes { get; private set; }
         /// <summary>The site columns of this web.</summary>
         public SPFieldCollection Fields { get; private set; }
-        public SPUser CurrentUser { get { return new SPUser(); } }
-    }
-
-    public class SPUser
-    {
     }
 
     public static class SPSecurity
