@@ -156,16 +156,14 @@ namespace Lorlevo.SPS2007.WebParts
             for (int i = 0; i < sl.Count; i++)
             {
                 string val = sl.GetKey(i).ToString();
-                ListItem itm = new ListItem(val, val);
-                cbListNames.Items.Add(itm);
+                cbListNames.Items.Add(new ListItem(val, val));
             }
 
             sl.Clear();
             // Content types are read from the root web, so the choice covers the whole site
             // collection. List templates below come from the current web.
             SPWeb rootWeb = SPContext.Current.Site.RootWeb;
-            SPContentTypeCollection contentTypes = rootWeb.ContentTypes;
-            foreach (SPContentType type in contentTypes)
+            foreach (SPContentType type in rootWeb.ContentTypes)
             {
                 if (!type.Hidden)
                 {
@@ -184,35 +182,31 @@ namespace Lorlevo.SPS2007.WebParts
 
             // The empty value stands for "no content type filter", and it is the default selection
             // when ContentTypeId is empty.
-            ListItem firstItem = new ListItem("All Content Types", "");
-            cbContentTypes.Items.Add(firstItem);
+            cbContentTypes.Items.Add(new ListItem("All Content Types", ""));
             for (int i = 0; i < sl.Count; i++)
             {
-                ListItem itm = (ListItem)sl.GetByIndex(i);
-                cbContentTypes.Items.Add(itm);
+                cbContentTypes.Items.Add((ListItem)sl.GetByIndex(i));
             }
 
             sl.Clear();
-            SPListTemplateCollection lists = web.ListTemplates;
-            foreach (SPListTemplate list in lists)
-                if (!list.Hidden)
+            foreach (SPListTemplate template in web.ListTemplates)
+                if (!template.Hidden)
                 {
-                    string val = list.Name;
+                    string val = template.Name;
                     if (val.Length > 29)
                         val = val.Substring(0, 27) + "...";
                     // The stored value is the full template name, not the shortened display text.
                     // This keeps ListTypeName matching the template even when the label was cut.
                     // The key is the full name too: templates of the same name are one item, as
                     // ListTypeName can only name one of them.
-                    sl[list.Name] = new ListItem(val, list.Name);
+                    sl[template.Name] = new ListItem(val, template.Name);
                 }
 
             // There is no blank entry here, unlike the other two dropdowns. One of the list
             // templates is always selected when the panel is applied.
             for (int i = 0; i < sl.Count; i++)
             {
-                ListItem itm = (ListItem)sl.GetByIndex(i);
-                cbListTypes.Items.Add(itm);
+                cbListTypes.Items.Add((ListItem)sl.GetByIndex(i));
             }
         }
 
