@@ -451,19 +451,19 @@ namespace Lorlevo.SPS2007.WebParts
             }
             if (mContent.Data.Rows.Count > 0)
             {
-                string[] sctrColumns = new string[6];
-                sctrColumns[0] = mColumnTitleName;
-                sctrColumns[1] = mColumnDescriptionName;
-                sctrColumns[2] = mColumnDateName;
-                // ID and linkurl are always requested because GetRowHtmlTitle reads both to build
+                string[] columns = new string[6];
+                columns[0] = mColumnTitleName;
+                columns[1] = mColumnDescriptionName;
+                columns[2] = mColumnDateName;
+                // ID and linkurl are always requested because GetRowHtml reads both to build
                 // the item link.
-                sctrColumns[3] = "ID";
-                sctrColumns[4] = "linkurl";
-                sctrColumns[5] = mColumnEndDateName;
+                columns[3] = "ID";
+                columns[4] = "linkurl";
+                columns[5] = mColumnEndDateName;
 
                 // Replaces the query result with the table from Util.GetData, which has one column
-                // per name in sctrColumns.
-                mContent.Data = Util.GetData(SPContext.Current.Site, mContent.Data, sctrColumns);
+                // per name in columns.
+                mContent.Data = Util.GetData(SPContext.Current.Site, mContent.Data, columns);
             }
         }
         #endregion
@@ -696,14 +696,14 @@ namespace Lorlevo.SPS2007.WebParts
                     int k = 0;
                     for (int i = 0; i < mContent.Data.Rows.Count; i++)
                     {
-                        js = js + "pauseContent[" + i.ToString() + "] = '" + GetRowHtmlTitle(mContent.Data.Rows[i]) + "';";
+                        js = js + "pauseContent[" + i.ToString() + "] = '" + GetRowHtml(mContent.Data.Rows[i]) + "';";
                         k = i;
                     }
                     // A single item is added twice so the scroller has two entries to switch
                     // between.
                     if (mContent.Data.Rows.Count == 1)
                     {
-                        js = js + "pauseContent[1] = '" + GetRowHtmlTitle(mContent.Data.Rows[0]) + "';";
+                        js = js + "pauseContent[1] = '" + GetRowHtml(mContent.Data.Rows[0]) + "';";
                         k++;
                     }
                     // The trial notice goes after the last item, at index k + 1.
@@ -813,7 +813,7 @@ namespace Lorlevo.SPS2007.WebParts
             }
         }
         //
-        private string GetRowHtmlTitle(System.Data.DataRow row)
+        private string GetRowHtml(System.Data.DataRow row)
         {
             string ItemID = row["ID"].ToString();
             string aUrl = row["linkurl"].ToString();
@@ -862,17 +862,17 @@ namespace Lorlevo.SPS2007.WebParts
                     }
                 }
             }
-            string titles = "";
+            string title = "";
             // A missing column or null value leaves the title empty instead of failing the row.
-            try { titles = SPHttpUtility.HtmlEncode(row[mColumnTitleName].ToString().Replace("\r\n", "")); }
+            try { title = SPHttpUtility.HtmlEncode(row[mColumnTitleName].ToString().Replace("\r\n", "")); }
             catch { }
-            string descrs = "";
-            try { descrs = SPHttpUtility.HtmlEncode(CutDescription(row[mColumnDescriptionName].ToString().Replace("\r\n", ""))); }
+            string description = "";
+            try { description = SPHttpUtility.HtmlEncode(CutDescription(row[mColumnDescriptionName].ToString().Replace("\r\n", ""))); }
             catch { }
             //JavaScript
-            string sCountHtml = String.Format(TickerString, titles, dates, descrs, SPHttpUtility.HtmlEncode(aUrl));
+            string sItemHtml = String.Format(TickerString, title, dates, description, SPHttpUtility.HtmlEncode(aUrl));
             // The HTML is encoded for use inside the single-quoted JavaScript string in Render.
-            return SPHttpUtility.EcmaScriptStringLiteralEncode(sCountHtml);
+            return SPHttpUtility.EcmaScriptStringLiteralEncode(sItemHtml);
         }
     }
 }
