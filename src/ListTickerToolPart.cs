@@ -234,13 +234,13 @@ namespace Lorlevo.SPS2007.WebParts
             tc.ColumnSpan = 2;
 
 #region SimpleMode
-            Table s0 = new Table();
-            s0.CellSpacing = 0;
-            s0.CellPadding = 0;
-            tc.Controls.Add(s0);
+            Table simpleModeTable = new Table();
+            simpleModeTable.CellSpacing = 0;
+            simpleModeTable.CellPadding = 0;
+            tc.Controls.Add(simpleModeTable);
 
             tr = new TableRow();
-            s0.Rows.Add(tr);
+            simpleModeTable.Rows.Add(tr);
             tc = new TableCell();
             tc.Controls.Add(cbSimpleMode);
             tr.Cells.Add(tc);
@@ -390,13 +390,13 @@ namespace Lorlevo.SPS2007.WebParts
             tc.CssClass = "UserSectionHead";
             tc.ColumnSpan = 2;
 
-            Table t0 = new Table();
-            t0.CellSpacing = 0;
-            t0.CellPadding = 0;
-            tc.Controls.Add(t0);
+            Table siteCollectionTable = new Table();
+            siteCollectionTable.CellSpacing = 0;
+            siteCollectionTable.CellPadding = 0;
+            tc.Controls.Add(siteCollectionTable);
 
             tr = new TableRow();
-            t0.Rows.Add(tr);
+            siteCollectionTable.Rows.Add(tr);
             tc = new TableCell();
             tr.Cells.Add(tc);
             tc.Width = Unit.Pixel(8);
@@ -477,13 +477,13 @@ namespace Lorlevo.SPS2007.WebParts
             tc.CssClass = "UserSectionHead";
             tc.ColumnSpan = 2;
 
-            Table attributesTable = new Table();
-            attributesTable.CellSpacing = 0;
-            attributesTable.CellPadding = 0;
-            tc.Controls.Add(attributesTable);
+            Table filterByAudienceTable = new Table();
+            filterByAudienceTable.CellSpacing = 0;
+            filterByAudienceTable.CellPadding = 0;
+            tc.Controls.Add(filterByAudienceTable);
 
             tr = new TableRow();
-            attributesTable.Rows.Add(tr);
+            filterByAudienceTable.Rows.Add(tr);
             tc = new TableCell();
             tc.Width = Unit.Pixel(8);
             tr.Cells.Add(tc);
